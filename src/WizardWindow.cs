@@ -733,7 +733,7 @@ namespace UMod.BuildTools.Wizard
 
                 // Paths outside the Assets folder are skipped.
                 if (!assetPath.StartsWith("Assets") ||
-                    FileSystemUtil.IsSubDirectoryOfRelativeOnly(ignoredPath, assetPath, false))
+                    Trivial.FileSystemUtil.FileSystemUtil.IsSubDirectoryOfRelativeOnly(ignoredPath, assetPath, false))
                 {
                     continue;
                 }
