@@ -39,4 +39,6 @@ while ((line = Console.ReadLine()) != null)
         Console.Error.WriteLine(e.GetBaseException().Message);
     }
 }
+// As when the editor quits, an open window is closed.
+EditorHost.Run("close");
 return 0;

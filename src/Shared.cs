@@ -19,7 +19,7 @@ namespace UMod.Shared
         {
             hookTypes[typeof(TAttribute)] = AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(assembly => assembly.GetTypes())
-                .Where(type => type.IsDefined(typeof(TAttribute), false))
+                .Where(type => ModReflect.HasAttribute<TAttribute>(type, false))
                 .ToList();
         }
 
@@ -207,9 +207,19 @@ namespace UMod.Shared
 
     public static class ModReflect
     {
+        /// <summary>
+        /// False also when the type's attributes can't be loaded, as none of them is then a T.
+        /// </summary>
         public static bool HasAttribute<T>(Type type, bool inherit) where T : Attribute
         {
-            return type.IsDefined(typeof(T), inherit);
+            try
+            {
+                return type.IsDefined(typeof(T), inherit);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
         }
     }
 

@@ -17,9 +17,7 @@ namespace UnityEditor
             switch (words[0])
             {
                 case "menu":
-                    MethodInfo method = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadedTypes)
-                        .SelectMany(type => type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                        .FirstOrDefault(m => m.GetCustomAttribute<MenuItem>()?.menuItem == argument);
+                    MethodInfo method = AppDomain.CurrentDomain.GetAssemblies().SelectMany(assembly => MenuItems(assembly, argument)).FirstOrDefault();
                     if (method == null) return "No menu item " + argument;
                     method.Invoke(null, null);
                     return "";
@@ -45,15 +43,20 @@ namespace UnityEditor
             }
         }
 
-        private static Type[] LoadedTypes(Assembly assembly)
+        // The static methods of the assembly marked as the menu item with that path; none where the
+        // assembly's types or attributes can't be loaded.
+        private static MethodInfo[] MenuItems(Assembly assembly, string path)
         {
             try
             {
-                return assembly.GetTypes();
+                return assembly.GetTypes()
+                    .SelectMany(type => type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    .Where(m => m.GetCustomAttribute<MenuItem>()?.menuItem == path)
+                    .ToArray();
             }
-            catch (ReflectionTypeLoadException e)
+            catch (Exception e) when (e is TypeLoadException || e is ReflectionTypeLoadException)
             {
-                return e.Types.Where(type => type != null).ToArray();
+                return new MethodInfo[0];
             }
         }
     }

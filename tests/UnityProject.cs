@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEditor;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ModToolsBuilder.Tests
+{
+    /// <summary>
+    /// A small Unity project in a temporary folder, made current, worked through the editor
+    /// stand-in's screen and input as the host does.
+    /// </summary>
+    public sealed class UnityProject : IDisposable
+    {
+        private readonly string previousFolder = Directory.GetCurrentDirectory();
+        private readonly TextWriter previousOut = Console.Out;
+        private readonly TextWriter previousError = Console.Error;
+        private readonly StringWriter log = new StringWriter();
+
+        public UnityProject(bool withPlayerSettings = true)
+        {
+            Folder = Directory.CreateTempSubdirectory("unityproject").FullName;
+            Directory.SetCurrentDirectory(Folder);
+            Directory.CreateDirectory("Assets");
+            Add("ProjectSettings/ProjectSettings.asset", withPlayerSettings ? "PlayerSettings:\n  companyName: Acme Games\n  productName: Space Quest\n  bundleVersion: 2.1\n" : "PlayerSettings:\n");
+            Console.SetOut(log);
+            Console.SetError(log);
+        }
+
+        public string Folder { get; }
+        public string Screen { get; private set; } = "";
+        public string Log => log.ToString();
+        public string CurrentPage => Screen.Split('\n')[1].Split('[', ']')[1];
+
+        public void Add(string path, string text = "x")
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+            File.WriteAllText(path, text);
+        }
+
+        public string Do(string command)
+        {
+            string output = EditorHost.Run(command).Replace("\r", "");
+            if (output.StartsWith("Window:") || output.StartsWith("No window")) Screen = output;
+            return output;
+        }
+
+        public void Open(string toolsName = null)
+        {
+            Do("menu Tools/uMod 2.0/Mod Tools Builder");
+            Do("show");
+            if (toolsName != null) Set("Mod Tools Name *:", toolsName);
+        }
+
+        /// <summary>
+        /// The number of the first control on the line that holds the text, or after it, skipping
+        /// as many controls as asked.
+        /// </summary>
+        public int Control(string text, int skip = 0)
+        {
+            string[] lines = Screen.Split('\n');
+            int start = Array.FindIndex(lines, line => line.Contains(text));
+            Assert.True(start >= 0, "Not on the screen: " + text + "\n" + Screen);
+            string control = lines.Skip(start).Where(line => line.StartsWith("#")).ElementAt(skip);
+            return int.Parse(control.Substring(1, control.IndexOf(' ') - 1));
+        }
+
+        public void Set(string text, string value, int skip = 0) => Do($"set {Control(text, skip)} {value}");
+        public void Click(string text, int skip = 0) => Set(text, "x", skip);
+
+        public void GoTo(string page)
+        {
+            for (int i = 0; i < 10 && CurrentPage != page; i++) Click("Button: Next");
+            Assert.Equal(page, CurrentPage);
+        }
+
+        public void Dispose()
+        {
+            EditorHost.Run("close");
+            Console.SetOut(previousOut);
+            Console.SetError(previousError);
+            Directory.SetCurrentDirectory(previousFolder);
+            Directory.Delete(Folder, true);
+        }
+    }
+}
