@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using UMod.BuildTools.Wizard;
 using UnityEditor;
 using Xunit;
 
@@ -49,26 +51,26 @@ namespace ModToolsBuilder.Tests
 
         public void Open(string toolsName = null)
         {
-            Do("menu Tools/uMod 2.0/Mod Tools Builder");
+            Do("menu " + typeof(BuiltToolsWizardWindow).GetMethod("ShowWizard").GetCustomAttribute<MenuItem>().menuItem);
             Do("show");
             if (toolsName != null) Set("Mod Tools Name *:", toolsName);
         }
 
         /// <summary>
-        /// The number of the first control on the line that holds the text, or after it, skipping
-        /// as many controls as asked.
+        /// The number of the first control on the (occurrence-th) line that holds the text, or
+        /// after it, skipping as many controls as asked.
         /// </summary>
-        public int Control(string text, int skip = 0)
+        public int Control(string text, int skip = 0, int occurrence = 0)
         {
             string[] lines = Screen.Split('\n');
-            int start = Array.FindIndex(lines, line => line.Contains(text));
+            int start = Enumerable.Range(0, lines.Length).Where(i => lines[i].Contains(text)).Skip(occurrence).DefaultIfEmpty(-1).First();
             Assert.True(start >= 0, "Not on the screen: " + text + "\n" + Screen);
             string control = lines.Skip(start).Where(line => line.StartsWith("#")).ElementAt(skip);
             return int.Parse(control.Substring(1, control.IndexOf(' ') - 1));
         }
 
-        public void Set(string text, string value, int skip = 0) => Do($"set {Control(text, skip)} {value}");
-        public void Click(string text, int skip = 0) => Set(text, "x", skip);
+        public void Set(string text, string value, int skip = 0, int occurrence = 0) => Do($"set {Control(text, skip, occurrence)} {value}");
+        public void Click(string text, int skip = 0, int occurrence = 0) => Set(text, "x", skip, occurrence);
 
         public void GoTo(string page)
         {
