@@ -64,8 +64,10 @@ namespace ModToolsBuilder.Tests
         {
             string[] lines = Screen.Split('\n');
             int start = Enumerable.Range(0, lines.Length).Where(i => lines[i].Contains(text)).Skip(occurrence).DefaultIfEmpty(-1).First();
-            Assert.True(start >= 0, "Not on the screen: " + text + "\n" + Screen);
-            string control = lines.Skip(start).Where(line => line.StartsWith("#")).ElementAt(skip);
+            Assert.True(start >= 0, "Not on the screen: " + text + "\n" + Screen + "\n" + Log);
+            // A negative skip counts the controls before the line: -1 is the one just before it.
+            var controls = skip < 0 ? lines.Take(start).Reverse() : lines.Skip(start);
+            string control = controls.Where(line => line.StartsWith("#")).ElementAt(skip < 0 ? -skip - 1 : skip);
             return int.Parse(control.Substring(1, control.IndexOf(' ') - 1));
         }
 
