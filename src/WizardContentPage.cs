@@ -360,6 +360,10 @@ namespace UMod.BuildTools.Wizard
 
             else
             {
+                // Editor scripts are not mod content, as in the list views.
+                if (contentMode == ContentAssetInclude.ModContent && assets[node.assetIndex].isEditor)
+                    return;
+
                 Rect lineRect = NextRect();
 
                 lineRect.x += (depthIndent) * node.HierarchyDepth;
@@ -827,6 +831,9 @@ namespace UMod.BuildTools.Wizard
                     continue;
                 }
 
+                if (contentMode == ContentAssetInclude.ModContent && assets[child.assetIndex].isEditor)
+                    continue;
+
                 childCount += 1;
                 if (assets[child.assetIndex].included == contentMode)
                     selectedCount += 1;
@@ -835,7 +842,7 @@ namespace UMod.BuildTools.Wizard
 
         private void SetAllChildrenSelected(HierarchyNode node, IList<ContentAsset> assets, ContentAssetInclude contentMode, bool selected)
         {
-            if (!node.isFolder)
+            if (!node.isFolder && !(contentMode == ContentAssetInclude.ModContent && assets[node.assetIndex].isEditor))
             {
                 ContentAsset asset = assets[node.assetIndex];
                 asset.included = selected ? contentMode : ContentAssetInclude.NotIncluded;

@@ -54,30 +54,29 @@ namespace ModToolsBuilder.Tests
             project.Set("Foldout: Mod Include Scripts", "true", 1);
             project.Set("Foldout: Mod Include Scripts", "true", 3);
             project.Set("Foldout: Mod Include Scripts", "true", 2);
-            Assert.Contains("Toggle:  = true\nEditor", project.Screen);
+            Assert.Contains("Toggle:  = false\nEditor", project.Screen);
             Assert.Contains("Toggle:  = true\nMover.cs", project.Screen);
-            project.Set("Mover.cs", "false", -1);
-            Assert.Contains("Toggle:  = mixed\nContent", project.Screen);
 
             project.Set("Foldout: Include Scripts", "true");
             project.Set("Foldout: Include Scripts", "true", 1);
             project.Set("Foldout: Include Scripts", "true", 3);
             project.Set("Foldout: Include Scripts", "true", 5);
-            Assert.Contains("Toggle:  = false (disabled)\nMoverEditor.cs\n(Already included as 'Mod Content')", project.Screen);
+            Assert.Contains("Toggle:  = false (disabled)\nMover.cs\n(Already included as 'Mod Content')", project.Screen);
             project.Set("Mover.cs", "true", -1, 1);
             project.Set("MoverEditor.cs", "true", -1);
-            Assert.Contains("Toggle:  = false (disabled)\nMoverEditor.cs", project.Screen);
+            Assert.Contains("Toggle:  = false (disabled)\nMover.cs", project.Screen);
 
+            string ticks = "Toggle:  = true\nContent(.|\n)*Toggle:  = mixed\nContent";
             project.Click("Button: Next");
             project.Click("Button: Back");
             Assert.Contains("Foldout: Include Scripts = true", project.Screen);
-            Assert.Equal(2, project.Screen.Split("Toggle:  = mixed\nContent").Length - 1);
+            Assert.Matches(ticks, project.Screen);
             project.Do("close");
 
             Assert.Contains("\"modContentRoot\": \"Assets/Content\"", File.ReadAllText("Assets/UMod/Resources/Editor/WizardIncludeContent.asset"));
             project.Open();
             project.GoTo("Content");
-            Assert.Equal(2, project.Screen.Split("Toggle:  = mixed\nContent").Length - 1);
+            Assert.Matches(ticks, project.Screen);
         }
 
         [Fact]
