@@ -718,6 +718,11 @@ namespace UMod.BuildTools.Wizard
                 }
             }
 
+            // The lists are rebuilt above, so nodes of assets no longer found would index them wrongly.
+            scriptHierarchyStructure.RemoveFileNodesExcept(availableScripts.Select(asset => asset.hierarchyNode));
+            assemblyHierarchyStructure.RemoveFileNodesExcept(availableAssemblies.Select(asset => asset.hierarchyNode));
+            contentHierarchyStructure.RemoveFileNodesExcept(availableContent.Select(asset => asset.hierarchyNode));
+
             EditorUtility.ClearProgressBar();
         }
 

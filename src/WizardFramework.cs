@@ -180,5 +180,24 @@ namespace UMod.BuildTools.Wizard
         {
             Root.SortNodes();
         }
+
+        /// <summary>
+        /// Removes the file nodes that are not among the given ones, then the folders left without
+        /// files; the nodes that stay keep their state.
+        /// </summary>
+        public void RemoveFileNodesExcept(IEnumerable<HierarchyNode> fileNodes)
+        {
+            RemoveFileNodesExcept(Root, new HashSet<HierarchyNode>(fileNodes));
+        }
+
+        private static void RemoveFileNodesExcept(HierarchyNode node, HashSet<HierarchyNode> fileNodes)
+        {
+            node.childNodes.RemoveAll(child => !child.isFolder && !fileNodes.Contains(child));
+            foreach (HierarchyNode child in node.childNodes)
+            {
+                RemoveFileNodesExcept(child, fileNodes);
+            }
+            node.childNodes.RemoveAll(child => child.isFolder && !child.HasFileChildren());
+        }
     }
 }

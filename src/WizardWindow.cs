@@ -691,7 +691,7 @@ namespace UMod.BuildTools.Wizard
 
             // The hierarchy is built once and reused by every refresh; GetOrCreateNode returns
             // existing nodes, so folder expansion survives a rescan while the asset list is
-            // rebuilt from scratch.
+            // rebuilt from scratch; the nodes of assets no longer found are removed after it.
             if (sharingHierarchyStructure == null)
             {
                 sharingHierarchyStructure = new HierarchyStructure("Assets");
@@ -768,6 +768,7 @@ namespace UMod.BuildTools.Wizard
                 EditorUtility.DisplayProgressBar("Scanning Project For Shared Assets", "Sorting assets...", 1);
             }
 
+            sharingHierarchyStructure.RemoveFileNodesExcept(availableAssets.Select(asset => asset.hierarchyNode));
             sharingHierarchyStructure.SortNodes();
 
             if (showedProgressBar)

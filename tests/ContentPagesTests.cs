@@ -77,6 +77,15 @@ namespace ModToolsBuilder.Tests
             project.Open();
             project.GoTo("Content");
             Assert.Matches(ticks, project.Screen);
+
+            // A deleted script leaves the tree.
+            project.Set("Foldout: Mod Include Scripts", "true", 1);
+            project.Set("Foldout: Mod Include Scripts", "true", 3);
+            File.Delete("Assets/Content/Scripts/Mover.cs");
+            project.Click("Button: Next");
+            project.Click("Button: Back");
+            Assert.DoesNotContain("\nMover.cs", project.Screen);
+            Assert.Contains("Foldout: Include Content", project.Screen);
         }
 
         [Fact]
@@ -117,6 +126,12 @@ namespace ModToolsBuilder.Tests
             project.Set("Foldout: Shared Assets", "true", 1);
             Assert.Contains("Toggle:  = true\nRoot.prefab", project.Screen);
             Assert.Contains("Toggle:  = true\nPrefabs", project.Screen);
+
+            // A deleted prefab leaves the tree and its folder's count.
+            File.Delete("Assets/Alpha.prefab");
+            project.Click("Button: Next");
+            project.Click("Button: Back");
+            Assert.Contains("Toggle:  = true\nAssets", project.Screen);
         }
 
         [Fact]
