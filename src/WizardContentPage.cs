@@ -134,6 +134,7 @@ namespace UMod.BuildTools.Wizard
                 string folderPath = EditorUtility.OpenFolderPanel("Select Mod Content Folder", "Assets", string.Empty);
                 if (!string.IsNullOrEmpty(folderPath) && folderPath != newText)
                 {
+                    SaveSelectedAssets(false);
                     modContentRoot = FileUtil.GetProjectRelativePath(folderPath);
                     MainWindow.Repaint();
                     RefreshContents();
@@ -143,6 +144,7 @@ namespace UMod.BuildTools.Wizard
 
             if (newText != modContentRoot)
             {
+                SaveSelectedAssets(false);
                 modContentRoot = newText;
                 MainWindow.Repaint();
                 RefreshContents();
@@ -729,15 +731,16 @@ namespace UMod.BuildTools.Wizard
         private void SaveSelectedAssets(bool saveContentFolderOnly)
         {
             var included = ModScriptableAsset<WizardIncludeContent>.Active.LoadOrCreate<WizardIncludeContent>(MainWizardContentAssetPath);
-            included.ClearAll();
-
             included.modContentRoot = modContentRoot;
 
-            if (saveContentFolderOnly)
+            // While the folder is missing the lists are empty, so the stored selections are kept.
+            if (saveContentFolderOnly || !Directory.Exists(modContentRoot))
             {
                 included.Save();
                 return;
             }
+
+            included.ClearAll();
 
             for (int i = 0; i < availableScripts.Count; i++)
             {

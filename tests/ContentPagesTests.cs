@@ -78,6 +78,14 @@ namespace ModToolsBuilder.Tests
             project.GoTo("Content");
             Assert.Matches(ticks, project.Screen);
 
+            // A missing folder, kept when the window closes, keeps the ticks for the folder typed back.
+            project.Set("Modding Content Folder:", "Assets/Missing");
+            project.Do("close");
+            project.Open();
+            project.GoTo("Content");
+            project.Set("Modding Content Folder:", "Assets/Content");
+            Assert.Matches(ticks, project.Screen);
+
             // A deleted script leaves the tree.
             project.Set("Foldout: Mod Include Scripts", "true", 1);
             project.Set("Foldout: Mod Include Scripts", "true", 3);
