@@ -239,7 +239,7 @@ namespace UMod.BuildTools.Wizard
             {
                 // Defaults are applied only while the first-run key is absent; it is set just
                 // below, so later enables keep the saved settings.
-                toolSettings.SetupDefaults();
+                toolSettings?.SetupDefaults();
             }
 
             EditorPrefs.SetBool("umod.buildtools.wizard.firstrun", true);
