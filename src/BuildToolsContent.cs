@@ -57,7 +57,7 @@ namespace UMod.BuildTools
             (type == IncludeExecutableType.Editor ? AdditionalEditorAssemblies : AdditionalAssemblies).Add(path);
         }
 
-        public void AddAdditonalContent(string path)
+        public void AddAdditionalContent(string path)
         {
             AdditionalContents.Add(path);
         }

@@ -197,10 +197,10 @@ namespace UMod.BuildTools.Wizard
                 {
                     lineRect.x += 20;
                     Rect expandableMessage = NextLine();
-                    GUIContent mesageContent = new GUIContent("You will need to manually select any script dependencies in order " +
+                    GUIContent messageContent = new GUIContent("You will need to manually select any script dependencies in order " +
                         "to avoid compiler errors upon importing the generated mod tools package");
-                    expandableMessage.height = EditorStyles.wordWrappedLabel.CalcHeight(mesageContent, expandableMessage.width);
-                    GUI.Label(expandableMessage, mesageContent, EditorStyles.wordWrappedLabel);
+                    expandableMessage.height = EditorStyles.wordWrappedLabel.CalcHeight(messageContent, expandableMessage.width);
+                    GUI.Label(expandableMessage, messageContent, EditorStyles.wordWrappedLabel);
                     lineRect.y += expandableMessage.height - EditorGUIUtility.singleLineHeight;
                     lineRect.y += 5;
                     OnHierarchyContentFixedGUI(scriptHierarchyStructure, clipRect, lineRect, NextLine, availableScripts, ContentAssetInclude.ModContent, 0);
@@ -234,10 +234,10 @@ namespace UMod.BuildTools.Wizard
                 {
                     lineRect.x += 20;
                     Rect expandableMessage = NextLine();
-                    GUIContent mesageContent = new GUIContent("You will need to manually select any script dependencies in order " +
+                    GUIContent messageContent = new GUIContent("You will need to manually select any script dependencies in order " +
                         "to avoid compiler errors upon importing the generated mod tools package");
-                    expandableMessage.height = EditorStyles.wordWrappedLabel.CalcHeight(mesageContent, expandableMessage.width);
-                    GUI.Label(expandableMessage, mesageContent, EditorStyles.wordWrappedLabel);
+                    expandableMessage.height = EditorStyles.wordWrappedLabel.CalcHeight(messageContent, expandableMessage.width);
+                    GUI.Label(expandableMessage, messageContent, EditorStyles.wordWrappedLabel);
                     lineRect.y += expandableMessage.height - EditorGUIUtility.singleLineHeight;
                     lineRect.y += 5;
                     OnHierarchyContentFixedGUI(scriptHierarchyStructure, clipRect, lineRect, NextLine, availableScripts, ContentAssetInclude.AdditionalContent, 1);
@@ -251,9 +251,9 @@ namespace UMod.BuildTools.Wizard
                 {
                     lineRect.x += 20;
                     Rect expandableMessage = NextLine();
-                    GUIContent mesageContent = new GUIContent("Assembly dependencies will automatically be included in the generated mod tools package.");
-                    expandableMessage.height = EditorStyles.wordWrappedLabel.CalcHeight(mesageContent, expandableMessage.width);
-                    GUI.Label(expandableMessage, mesageContent, EditorStyles.wordWrappedLabel);
+                    GUIContent messageContent = new GUIContent("Assembly dependencies will automatically be included in the generated mod tools package.");
+                    expandableMessage.height = EditorStyles.wordWrappedLabel.CalcHeight(messageContent, expandableMessage.width);
+                    GUI.Label(expandableMessage, messageContent, EditorStyles.wordWrappedLabel);
                     lineRect.y += expandableMessage.height - EditorGUIUtility.singleLineHeight;
                     lineRect.y += 5;
                     OnHierarchyContentFixedGUI(assemblyHierarchyStructure, clipRect, lineRect, NextLine, availableAssemblies, ContentAssetInclude.AdditionalContent, 2);
@@ -267,9 +267,9 @@ namespace UMod.BuildTools.Wizard
                 {
                     lineRect.x += 20;
                     Rect expandableMessage = NextLine();
-                    GUIContent mesageContent = new GUIContent("Asset dependencies will automatically be included in the generated mod tools package.");
-                    expandableMessage.height = EditorStyles.wordWrappedLabel.CalcHeight(mesageContent, expandableMessage.width);
-                    GUI.Label(expandableMessage, mesageContent, EditorStyles.wordWrappedLabel);
+                    GUIContent messageContent = new GUIContent("Asset dependencies will automatically be included in the generated mod tools package.");
+                    expandableMessage.height = EditorStyles.wordWrappedLabel.CalcHeight(messageContent, expandableMessage.width);
+                    GUI.Label(expandableMessage, messageContent, EditorStyles.wordWrappedLabel);
                     lineRect.y += expandableMessage.height - EditorGUIUtility.singleLineHeight;
                     lineRect.y += 5;
                     OnHierarchyContentFixedGUI(contentHierarchyStructure, clipRect, lineRect, NextLine, availableContent, ContentAssetInclude.AdditionalContent, 3);
@@ -532,7 +532,7 @@ namespace UMod.BuildTools.Wizard
                     continue;
 
                 var contentInfo = new FileInfo(content.assetPath);
-                buildContent.AddAdditonalContent(contentInfo.FullName);
+                buildContent.AddAdditionalContent(contentInfo.FullName);
             }
 
             return buildContent;
@@ -699,7 +699,7 @@ namespace UMod.BuildTools.Wizard
                     {
                         assetPath = assetPath,
                         assetGUID = assetGUID,
-                        included = GetAsseblyIncluded(included, assetGUID),
+                        included = GetAssemblyIncluded(included, assetGUID),
                         isEditor = isEditor && Trivial.FileSystemUtil.FileSystemUtil.IsDirectoryNameInPath(assetPath, "Editor"),
                         hierarchyNode = node
                     });
@@ -792,7 +792,7 @@ namespace UMod.BuildTools.Wizard
             return ContentAssetInclude.NotIncluded;
         }
 
-        private ContentAssetInclude GetAsseblyIncluded(WizardIncludeContent included, string assemblyAssetGUID)
+        private ContentAssetInclude GetAssemblyIncluded(WizardIncludeContent included, string assemblyAssetGUID)
         {
             if (included.additionalAssemblies.IsAssetIncluded(assemblyAssetGUID))
                 return ContentAssetInclude.AdditionalContent;

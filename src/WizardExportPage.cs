@@ -272,20 +272,20 @@ namespace UMod.BuildTools.Wizard
 
             int toolAssemblyCount = 0;
             int toolScriptCount = 0;
-            int toolContetCount = 0;
+            int toolContentCount = 0;
 
             if (toolContent != null)
             {
                 toolAssemblyCount = toolContent.AdditionalAssemblies.Count + toolContent.AdditionalEditorAssemblies.Count;
                 toolScriptCount = toolContent.AdditionalScripts.Count + toolContent.AdditionalEditorScripts.Count;
-                toolContetCount = toolContent.AdditionalContents.Count;
+                toolContentCount = toolContent.AdditionalContents.Count;
             }
 
-            if (toolAssemblyCount > 0 || toolScriptCount > 0 || toolContetCount > 0)
+            if (toolAssemblyCount > 0 || toolScriptCount > 0 || toolContentCount > 0)
             {
                 // Shown if any single count is above zero. For example: 2 assemblies, 0 scripts, 1
                 // extra asset content.
-                summary = $"{toolAssemblyCount} assemblies, {toolScriptCount} scripts, {toolContetCount} extra asset content";
+                summary = $"{toolAssemblyCount} assemblies, {toolScriptCount} scripts, {toolContentCount} extra asset content";
             }
             return summary;
         }
