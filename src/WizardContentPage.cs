@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UMod.BuildTools;
-using UMod.BuildTools.Wizard;
 using UMod.ModTools.Wizard;
 using Trivial.ImGUI;
 using Trivial.FileSystemUtil;
@@ -109,7 +106,7 @@ namespace UMod.BuildTools.Wizard
 
         public override void OnImGUI()
         {
-            UnityEngine.Rect layoutArea = new UnityEngine.Rect(
+            Rect layoutArea = new Rect(
                 Screen.width * 0.1f,
                 MainWindow.HeaderHeight,
                 Screen.width * 0.8f,
@@ -864,7 +861,7 @@ namespace UMod.BuildTools.Wizard
             }
         }
 
-        private void DrawErrorField(UnityEngine.Rect rect)
+        private void DrawErrorField(Rect rect)
         {
             if (errorStyle == null)
             {
