@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using Trivial.FileSystemUtil;
@@ -646,7 +645,6 @@ namespace UMod.BuildTools.Wizard
                     // The asset is found by a linear search over the list for each drawn file row.
                     SharedAsset asset = new SharedAsset();
                     int assetListEntry = -1;
-                    bool assetFound = false;
                     for (int i = 0; i < assets.Count; i++)
                     {
 
@@ -654,7 +652,6 @@ namespace UMod.BuildTools.Wizard
                         {
                             asset = assets[i];
                             assetListEntry = i;
-                            assetFound = true;
                             break;
                         }
                     }
@@ -687,8 +684,6 @@ namespace UMod.BuildTools.Wizard
 
         private void RefreshContents()
         {
-            Stopwatch stopwatch = Stopwatch.StartNew();
-
             // The hierarchy is built once and reused by every refresh; GetOrCreateNode returns
             // existing nodes, so folder expansion survives a rescan while the asset list is
             // rebuilt from scratch; the nodes of assets no longer found are removed after it.
@@ -714,22 +709,22 @@ namespace UMod.BuildTools.Wizard
                 EditorUtility.DisplayProgressBar("Scanning Project For Shared Assets", "", 0f);
             }
 
-            int cv = 0;
+            int itemsSinceProgressUpdate = 0;
             for (int i = 0; i < assetGuids.Length; i++)
             {
                 string assetGuid = assetGuids[i];
                 string assetPath = AssetDatabase.GUIDToAssetPath(assetGuid);
 
-                // cv counts items since the last update; because the check is for more than 50,
-                // the bar refreshes every 51 assets, at i = 51, 102, 153 and so on.
-                if (showedProgressBar && cv > 50)
+                // Because the check is for more than 50 items since the last update, the bar
+                // refreshes every 51 assets, at i = 51, 102, 153 and so on.
+                if (showedProgressBar && itemsSinceProgressUpdate > 50)
                 {
 
                     EditorUtility.DisplayProgressBar("Scanning Project For Shared Assets", assetPath, Mathf.InverseLerp(0,assetGuids.Length, i));
-                    cv = 0;
+                    itemsSinceProgressUpdate = 0;
                 }
 
-                cv++;
+                itemsSinceProgressUpdate++;
 
                 // Paths outside the Assets folder are skipped.
                 if (!assetPath.StartsWith("Assets") ||
@@ -781,7 +776,7 @@ namespace UMod.BuildTools.Wizard
         {
             // Only assets from the latest scan are written, so selections for assets no longer
             // found are dropped.
-            StringBuilder modeBuilder = new StringBuilder();
+            StringBuilder guidBuilder = new StringBuilder();
 
             for (int i = 0; i < availableAssets.Count; i++)
             {
@@ -791,13 +786,13 @@ namespace UMod.BuildTools.Wizard
                 }
 
                 if (i > 0)
-                    modeBuilder.Append(";");
+                    guidBuilder.Append(";");
 
-                modeBuilder.Append(availableAssets[i].assetGuid);
+                guidBuilder.Append(availableAssets[i].assetGuid);
             }
 
             // The stored value is the included GUIDs separated by ';'.
-            EditorPrefs.SetString("umod.buildtools.wizard.sharedcontentguids", modeBuilder.ToString());
+            EditorPrefs.SetString("umod.buildtools.wizard.sharedcontentguids", guidBuilder.ToString());
             // Clearing the cache makes the next IsContentIncluded call re-read the saved list.
             cachedIncludedContent = null;
         }
@@ -810,8 +805,8 @@ namespace UMod.BuildTools.Wizard
             {
                 cachedIncludedContent = new HashSet<string>();
                 string includedContent = EditorPrefs.GetString("umod.buildtools.wizard.sharedcontentguids");
-                string[] modes = includedContent.Split(';');
-                foreach (var item in modes)
+                string[] guids = includedContent.Split(';');
+                foreach (var item in guids)
                 {
                     cachedIncludedContent.Add(item);
                 }
