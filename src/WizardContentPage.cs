@@ -192,7 +192,7 @@ namespace UMod.BuildTools.Wizard
                 includeScriptsExpanded = EditorGUI.Foldout(NextLine(), includeScriptsExpanded, "Mod Include Scripts");
                 if (includeScriptsExpanded)
                 {
-                    lineRect.x += 20;
+                    lineRect.x += indentSize;
                     Rect expandableMessage = NextLine();
                     GUIContent messageContent = new GUIContent("You will need to manually select any script dependencies in order " +
                         "to avoid compiler errors upon importing the generated mod tools package");
@@ -202,7 +202,7 @@ namespace UMod.BuildTools.Wizard
                     lineRect.y += 5;
                     OnHierarchyContentFixedGUI(scriptHierarchyStructure, clipRect, lineRect, NextLine, availableScripts, ContentAssetInclude.ModContent, 0);
                     lineRect.y += 10;
-                    lineRect.x -= 20;
+                    lineRect.x -= indentSize;
                 }
                 else
                 {
@@ -229,7 +229,7 @@ namespace UMod.BuildTools.Wizard
                 scriptsExpanded = EditorGUI.Foldout(NextLine(), scriptsExpanded, "Include Scripts");
                 if (scriptsExpanded)
                 {
-                    lineRect.x += 20;
+                    lineRect.x += indentSize;
                     Rect expandableMessage = NextLine();
                     GUIContent messageContent = new GUIContent("You will need to manually select any script dependencies in order " +
                         "to avoid compiler errors upon importing the generated mod tools package");
@@ -239,14 +239,14 @@ namespace UMod.BuildTools.Wizard
                     lineRect.y += 5;
                     OnHierarchyContentFixedGUI(scriptHierarchyStructure, clipRect, lineRect, NextLine, availableScripts, ContentAssetInclude.AdditionalContent, 1);
                     lineRect.y += 10;
-                    lineRect.x -= 20;
+                    lineRect.x -= indentSize;
                 }
 
                 //Layout Assemblies
                 assembliesExpanded = EditorGUI.Foldout(NextLine(), assembliesExpanded, "Include Assemblies");
                 if (assembliesExpanded)
                 {
-                    lineRect.x += 20;
+                    lineRect.x += indentSize;
                     Rect expandableMessage = NextLine();
                     GUIContent messageContent = new GUIContent("Assembly dependencies will automatically be included in the generated mod tools package.");
                     expandableMessage.height = EditorStyles.wordWrappedLabel.CalcHeight(messageContent, expandableMessage.width);
@@ -255,14 +255,14 @@ namespace UMod.BuildTools.Wizard
                     lineRect.y += 5;
                     OnHierarchyContentFixedGUI(assemblyHierarchyStructure, clipRect, lineRect, NextLine, availableAssemblies, ContentAssetInclude.AdditionalContent, 2);
                     lineRect.y += 10;
-                    lineRect.x -= 20;
+                    lineRect.x -= indentSize;
                 }
 
                 //Layout Content
                 contentExpanded = EditorGUI.Foldout(NextLine(), contentExpanded, "Include Content");
                 if (contentExpanded)
                 {
-                    lineRect.x += 20;
+                    lineRect.x += indentSize;
                     Rect expandableMessage = NextLine();
                     GUIContent messageContent = new GUIContent("Asset dependencies will automatically be included in the generated mod tools package.");
                     expandableMessage.height = EditorStyles.wordWrappedLabel.CalcHeight(messageContent, expandableMessage.width);
